@@ -40,7 +40,7 @@ namespace Snow.ValneLix.Activities
                     return;
                 }
 
-               DoIt();
+               if (!DoIt()) return;
               
                 SaveOutputParameters(typeof(SubscriptionExtender));
                 SaveResult(RequestActionStatus.COMPLETED, typeof(SubscriptionExtender));
@@ -57,7 +57,7 @@ namespace Snow.ValneLix.Activities
 
         #region Additional methods
 
-        private static void DoIt()
+        private static bool DoIt()
         {
 
             if (ActivityId <= 0) throw new Exception("This activity cannot be run without an request activity in ValneLix.");
@@ -82,7 +82,7 @@ namespace Snow.ValneLix.Activities
                 {
                     Log(EventLogEntryType.Error, "Could not find service instance to extend subscription time.", typeof(SubscriptionExtender));
                     SaveResult(RequestActionStatus.FAILED, typeof(SubscriptionExtender));
-                    return;
+                    return false;
                 }
 
                 // Also update the instance attribute
@@ -97,6 +97,7 @@ namespace Snow.ValneLix.Activities
                 }
 
                 context.SaveChanges();
+                return true;
             }
         }
 
