@@ -47,7 +47,7 @@ namespace Snow.ValneLix.Activities
             }
             catch (Exception ex)
             {
-                Log(EventLogEntryType.Error, "Unhandled exception: Error: " + ex.Message.ToString(), typeof(SubscriptionExtender));
+                Log(EventLogEntryType.Error, "Unhandled exception: Error: " + ex.Message, typeof(SubscriptionExtender));
                 SaveResult(RequestActionStatus.FAILED, typeof(SubscriptionExtender));
             }
         }
